@@ -1,0 +1,38 @@
+/*
+ * Holds subscription status for the main, hot-folder and office features, each as a validity flag
+ * with an optional expiry time, plus an update timestamp.
+ */
+using System;
+using System.Windows;
+using GalvavelWebAdmin.ApiStructs.PublicStructs;
+using MelbeNor.Logic.Cloud;
+using MelbeNor.Logic.Filesystem;
+using MelbeNor.Logic.MsOffice;
+using MelbeNor.Logic.Settings;
+using MelbeNor.Logic.Settings.Data.Output;
+using MelbeNor.Logic.Settings.Data;
+using MelbeNor.Logic.Settings.Data.CustomizableValues;
+using MelbeNor.Logic.PDF.Data;
+using MelbeNor.Logic.Hotfolders;
+using MelbeNor.Logic.Security;
+using MelbeNor.Logic.Settings.Data.Workflow;
+using MelbeNor.Logic.Models.EventArgs;
+using MelbeNor.Logic.ImageTools;
+
+namespace MelbeNor.Logic.Models
+{
+    public class License
+    {
+        /// <summary>
+        /// Every flag starts false and every expiry starts null, so a new instance grants no
+        /// feature.
+        /// </summary>
+        public bool licenseValid = false;
+        public DateTime? licenseValidUntil = null;
+        public bool hfLicenseValid = false;
+        public DateTime? hfLicenseValidUntil = null;
+        public bool officeLicenseValid = false;
+        public DateTime? officeLicenseValidUntil = null;
+        public DateTime updated;
+    }
+}
