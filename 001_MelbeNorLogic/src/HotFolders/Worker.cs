@@ -16,7 +16,7 @@ using MelbeNor.Logic.Models;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.Logic.PDF.Data;
 using MelbeNor.PDF.Generator;
-using MelbeNor.PDF.Generator.PdfFile;
+using static MelbeNor.PDF.Generator.PdfFile;
 
 namespace MelbeNor.Logic.HotFolders
 {

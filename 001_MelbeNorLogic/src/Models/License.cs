@@ -4,19 +4,12 @@
  */
 using System;
 using System.Windows;
-using GalvavelWebAdmin.ApiStructs.PublicStructs;
-using MelbeNor.Logic.Cloud;
-using MelbeNor.Logic.Filesystem;
-using MelbeNor.Logic.MsOffice;
 using MelbeNor.Logic.Settings;
-using MelbeNor.Logic.Settings.Data.Output;
+using static MelbeNor.Logic.Settings.Data.Output;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.Logic.Settings.Data.CustomizableValues;
 using MelbeNor.Logic.PDF.Data;
-using MelbeNor.Logic.Hotfolders;
-using MelbeNor.Logic.Security;
-using MelbeNor.Logic.Settings.Data.Workflow;
-using MelbeNor.Logic.Models.EventArgs;
+using MelbeNor.Logic.HotFolders;
 using MelbeNor.Logic.ImageTools;
 
 namespace MelbeNor.Logic.Models

@@ -4,7 +4,6 @@
  */
 using System.Collections.Generic;
 using MelbeNor.PDF.ImageTools;
-using MelbeNor.PDF.Generator.RectanglePacking;
 
 namespace MelbeNor.PDF.Data {
     public abstract class Batch {

@@ -12,7 +12,6 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using MelbeNor.PDF.Generator;
-using MelbeNor.PDF.Generator.RectanglePacking;
 using MelbeNor.PDF.ImageTools;
 
 namespace MelbeNor.PDF.Data {

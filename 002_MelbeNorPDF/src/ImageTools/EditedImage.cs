@@ -229,8 +229,8 @@ namespace MelbeNor.PDF.ImageTools
             this.file = file;
             using (MagickImage i = new MagickImage(file.FullName))
             {
-                this.imageWidthPx = i.Width;
-                this.imageHeightPx = i.Height;
+                this.imageWidthPx = (int)i.Width;
+                this.imageHeightPx = (int)i.Height;
                 this.pdUpdated(frameWidth, frameHeight, bleedSize, targetDpi, fit);
                 
                 if (generateft)
@@ -308,7 +308,7 @@ namespace MelbeNor.PDF.ImageTools
             if (imageWidthPx > targetWidth)
             {
                 int height = (int)Math.Floor((((double)targetWidth / (double)imageWidthPx)) * imageHeightPx);
-                mi.Resize(targetWidth, height);
+                mi.Resize((uint)targetWidth, (uint)height);
             }
             String output = tmpFolderPath + "\\" + Guid.NewGuid().ToString("N");
             // Transparency is flattened onto white because JPEG stores no alpha channel. The
@@ -453,13 +453,13 @@ namespace MelbeNor.PDF.ImageTools
             if (frame.Y < 0) { frame.Y = 0; }
             if ((frame.Width + frame.X) > i.Width)
             {
-                frame.Width = i.Width - frame.X;
+                frame.Width = (int)i.Width - frame.X;
             }
             if ((frame.Height + frame.Y) > i.Height)
             {
-                frame.Height = i.Height - frame.Y;
+                frame.Height = (int)i.Height - frame.Y;
             }
-            i.Crop(new MagickGeometry(frame));            
+            i.Crop(new MagickGeometry(frame.X, frame.Y, (uint)frame.Width, (uint)frame.Height));            
             // The caller owns the returned image and must dispose it; both callers here wrap it in
             // using.
             return i;
@@ -473,7 +473,7 @@ namespace MelbeNor.PDF.ImageTools
             
             if (img.Width > targetWidthPx)
             {
-                img.Resize(targetWidthPx, targetHeightPx);
+                img.Resize((uint)targetWidthPx, (uint)targetHeightPx);
             }
         }
         public void resampleImagePx(MagickImage img, int targetWidth)
@@ -481,7 +481,7 @@ namespace MelbeNor.PDF.ImageTools
             // Height follows the current aspect ratio, truncated to whole pixels; scaling
             // 2000×3000 to 200 wide gives 300.
             int targetHeight = (int)(((double)img.Height / (double)img.Width)*targetWidth);
-            img.Resize(targetWidth, targetHeight);
+            img.Resize((uint)targetWidth, (uint)targetHeight);
         }
     }
 }

@@ -14,9 +14,10 @@ using System.Collections.Generic;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.Logic.PDF.Data;
 using MelbeNor.Logic.Settings.Data.CustomizableValues;
-using MelbeNor.Logic.Settings.Data.Output;
+using CustomizableValues = MelbeNor.Logic.Settings.Data.CustomizableValues;
+using static MelbeNor.Logic.Settings.Data.Output;
 using MelbeNor.PDF.ImageTools;
-using MelbeNor.PDF.Data.OutputFilePage;
+using static MelbeNor.PDF.Data.OutputFilePage;
 using MelbeNor.Logic.ImageTools;
 using MelbeNor.Logic.Models;
 

@@ -12,7 +12,6 @@ using System.Linq;
 
 using MelbeNor.PDF.Data;
 using MelbeNor.Logic.Settings.Data;
-using MelbeNor.Logic.PDF.Generate;
 using System.Drawing;
 
 namespace MelbeNor.Logic.PDF.Data
