@@ -13,7 +13,7 @@ namespace MelbeNor.PDF
         public String path;
         public TempDir()
         {
-            path = Path.GetTempPath() + "\\Photopose\\" + Guid.NewGuid().ToString("N");
+            path = Path.Combine(Path.GetTempPath(), "Photopose", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
         }
         public void clearTmpDir()
@@ -46,7 +46,7 @@ namespace MelbeNor.PDF
         {
             try
             {
-                clearTmpDir(Path.GetTempPath() + "\\Photopose\\");
+                clearTmpDir(Path.Combine(Path.GetTempPath(), "Photopose"));
             }
             catch (Exception)
             {

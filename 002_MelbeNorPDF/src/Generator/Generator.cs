@@ -37,6 +37,18 @@ namespace MelbeNor.PDF.Generator
         private int reportedChanges;
         private Func<double, PdfFile.ReportableMessage, string, bool> outputChangeReport;
 
+        /// <summary>
+        /// Gives PDFsharp its font once, before any page is drawn, unless the application has set
+        /// one.
+        /// </summary>
+        static Generator()
+        {
+            if (GlobalFontSettings.FontResolver == null)
+            {
+                GlobalFontSettings.FontResolver = new ArialFontResolver();
+            }
+        }
+
         public bool Generate(Batch batch, String outputFilesName, ref List<String> realOutputFiles, Func<double, PdfFile.ReportableMessage, String, bool> reportChange, CancellationToken token)
         {
             if (token.IsCancellationRequested)
@@ -47,10 +59,10 @@ namespace MelbeNor.PDF.Generator
             TempDir td = new TempDir();
             
             this.outputChangeReport = reportChange;
-            // One unit per page plus one for the merge step. For a single file of 10 pages the
-            // total is 11, and after 10 page reports and the merge report the percentage reaches
-            // 100.
-            totalChangesToReport = batch.outputFiles.Sum(f => f.pages.Count) + (1);
+            // One unit per page plus one for each file's merge step. For a single file of 10
+            // pages the total is 11, and after 10 page reports and the merge report the
+            // percentage reaches 100.
+            totalChangesToReport = batch.outputFiles.Sum(f => f.pages.Count) + batch.outputFiles.Count;
             
             try
             {
@@ -73,7 +85,7 @@ namespace MelbeNor.PDF.Generator
                     // Each output file renders into its own OutputFile_i subfolder, so page files
                     // of different output files never overwrite each other. A null result means
                     // the run was cancelled.
-                    List<String> newGeneratedRealFiles = p.generate(bFile, realOutputFileName, td.path + "\\OutputFile_" + i + "\\", generatorReportChange, token);
+                    List<String> newGeneratedRealFiles = p.generate(bFile, realOutputFileName, Path.Combine(td.path, "OutputFile_" + i), generatorReportChange, token);
                     if (newGeneratedRealFiles == null)
                     {
                         return false;
@@ -227,7 +239,7 @@ namespace MelbeNor.PDF.Generator
         }
         public Task<System.IO.FileInfo> generatePage(OutputFilePage page, String tmpDir, int pageIndex)
         {
-            String outputFilePath = tmpDir + "\\page_" + pageIndex;
+            String outputFilePath = Path.Combine(tmpDir, "page_" + pageIndex);
             // The continuation reports progress only after the page has been generated. Reading
             // x.Result there rethrows a page failure, so the returned task faults as well.
             return Task<FileInfo>.Factory.StartNew(() =>

@@ -31,7 +31,7 @@ namespace MelbeNor.PDF.ImageTools
         /// <summary>
         /// Files whose extension is not listed here are written as PNG by generateImage.
         /// </summary>
-        private static string[] SafeExtensions = { ".jpg", ".jpeg", ".png", ".tif", ".bmp", ".png" };
+        private static string[] SafeExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".png" };
 
         /// <summary>
         /// Výchozí pootočení na šířku.
@@ -310,7 +310,7 @@ namespace MelbeNor.PDF.ImageTools
                 int height = (int)Math.Floor((((double)targetWidth / (double)imageWidthPx)) * imageHeightPx);
                 mi.Resize((uint)targetWidth, (uint)height);
             }
-            String output = tmpFolderPath + "\\" + Guid.NewGuid().ToString("N");
+            String output = Path.Combine(tmpFolderPath, Guid.NewGuid().ToString("N"));
             // Transparency is flattened onto white because JPEG stores no alpha channel. The
             // output name has no extension, so the format is set explicitly.
             mi.BackgroundColor = MagickColors.White;
