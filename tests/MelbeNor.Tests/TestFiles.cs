@@ -5,6 +5,10 @@ using System.Linq;
 using ImageMagick;
 using MelbeNor.Logic.PDF.Data;
 using MelbeNor.Logic.Settings.Data;
+using Xunit;
+
+// The tests share StaticStorage and the stored user and settings, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MelbeNor.Tests
 {

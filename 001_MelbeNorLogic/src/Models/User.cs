@@ -25,7 +25,7 @@ namespace MelbeNor.Logic.Models
 
         public virtual string Password { get; set; }
 
-        public License license;
+        public License license = new License();
 
         public virtual DateTime lastAppStart { get; set; }
 

@@ -233,6 +233,14 @@ namespace MelbeNor.Logic.PDF.Data
             if (this.usingRecomendedFormat)
                 return true;
 
+            // As in isDpiOk, a file that failed to load or isn't supported has no editedImage to
+            // judge, so it passes.
+            if (!this.successfulyLoaded())
+                return true;
+
+            if (!this.isFileSupported())
+                return true;
+
             // Every candidate's area is compared with this original area, not with the best fit
             // found so far.
             double originalDimensionsArea = photoFormat.width * photoFormat.height;

@@ -129,7 +129,9 @@ namespace MelbeNor.Logic.PDF.Data {
                 }
                 else
                 {
-                    pT.left += moveX;
+                    // A back-side caption is mirrored across the page width, so it moves the
+                    // other way to stay behind its photo.
+                    pT.left -= moveX;
                     pT.top += moveY;
                 }
             }
