@@ -18,8 +18,8 @@ namespace MelbeNor.Logic.Models
 {
     public class WebApiClient
     {
-        // The root of the api url
-        private String baseUrl = "https://admin.clientportal.example/ClientApi/";
+        // The root of the api url; the application's appSettings key ApiBaseUrl replaces it
+        private String baseUrl = System.Configuration.ConfigurationManager.AppSettings["ApiBaseUrl"] ?? "https://admin.clientportal.example/ClientApi/";
 
 
         /// <summary>
