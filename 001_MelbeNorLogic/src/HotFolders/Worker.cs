@@ -156,6 +156,8 @@ namespace MelbeNor.Logic.HotFolders
         {
             // Only top-level files are moved; each subfolder has its own entry in Watcher.
             string[] files = Directory.GetFiles(srcFolder);
+            // Restoring moves files back into a source folder that the first move deleted.
+            Directory.CreateDirectory(destFolder);
 
             foreach (string s in files)
             {
