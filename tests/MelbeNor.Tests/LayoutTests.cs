@@ -66,6 +66,27 @@ namespace MelbeNor.Tests
         }
 
         [Fact]
+        public void TurnedFramePutsTheBackSideCaptionBehindItsPictureAndAMovedPictureOnItsSide()
+        {
+            Output output = new Output();
+            output.photoLabelPosition = Output.PhotoLabelPosition.BACK_SIDE;
+            output.photoPlacement = Output.PhotoPlacement.FIT;
+            List<Image> images = TestFiles.LoadPhotos(output, 1000, 1000, "a.jpg");
+            // The 106 x 106 mm picture moved to the left edge of the 156 mm wide inner frame.
+            images[0].editedImage.mCenterLeft = 53;
+
+            MelbeNor.PDF.Data.OutputFilePage page = TestFiles.Prepare(images, output).pages[0];
+
+            PlacedImage picture = page.placedImages.Single();
+            PlacedText caption = page.placedTexts.Single();
+            Assert.True(picture.rotated90);
+            // Turned a quarter counter-clockwise, the picture's free 50 mm lie above it.
+            Assert.Equal(3 + 50, picture.top - page.placedFrames[0].top, 6);
+            double backLeft = page.width - picture.left - picture.width;
+            Assert.InRange(caption.left, backLeft, backLeft + picture.width - caption.width);
+        }
+
+        [Fact]
         public void NupWithMixedSizesFillsRowsAndOpensANewPageWhenFull()
         {
             Output output = Profile("10x10cm");

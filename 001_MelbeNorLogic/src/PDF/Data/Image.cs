@@ -341,7 +341,8 @@ namespace MelbeNor.Logic.PDF.Data
         /// <summary>
         /// Reads the inner frame using the rotation left by the previous call, so call
         /// getPlacedFrame or calculateFrame with the same rotation first. When rotated, the X and Y
-        /// offsets and the width and height trade places.
+        /// offsets and the width and height trade places, and the picture, drawn turned a quarter
+        /// counter-clockwise, takes its right margin as its top offset.
         /// </summary>
         public virtual PlacedImage getPlacedImage(double originX, double originY, bool rotated90)
         {
@@ -358,7 +359,7 @@ namespace MelbeNor.Logic.PDF.Data
             }
             else
             {
-                pi.top = originY + this.innerFrameX + this.editedImage.oLeft;
+                pi.top = originY + this.innerFrameX + this.editedImage.oRight;
                 pi.left = originX + this.innerFrameY + this.editedImage.oTop;
                 pi.width = this.editedImage.oHeight;
                 pi.height = this.editedImage.oWidth;
@@ -420,9 +421,10 @@ namespace MelbeNor.Logic.PDF.Data
                 pt.left = originX + this.innerFrameY + this.innerFrameH;
             }
 
-            // For the back side the strip is mirrored across the page width so it lands behind the
-            // photo once the sheet is turned over: with a page width of 210, a left of 20 and a
-            // width of 100, the new left is 90.
+            // For the back side the strip moves to the middle of the frame (down, or across when
+            // turned) and is mirrored across the page width so it lands behind the photo once the
+            // sheet is turned over: with a page width of 210, a left of 20 and a width of 100, the
+            // new left is 90.
             if (this.photoLabelPosition == PhotoLabelPosition.BACK_SIDE)
             {
                 if (!rotated90)
@@ -432,7 +434,7 @@ namespace MelbeNor.Logic.PDF.Data
                 }
                 else
                 {
-                    pt.top = originY;
+                    pt.left = originX + this.outerFrameH / 2;
                     pt.left = pageWidth - pt.left - pt.width;
                 }
             }
