@@ -87,6 +87,23 @@ namespace MelbeNor.Tests
         }
 
         [Fact]
+        public void CutAndStackCountsTurnedFramesWithTheirOwnUnequalSpacing()
+        {
+            // 9x13 frames are 160 x 96 mm unturned, two a page, and 120 x 136 mm turned, also two.
+            Output output = Profile("9x13cm");
+            output.imposition = Output.Imposition.CUT_N_STACK;
+            output.fixedPhotoDistance = true;
+            output.fixedPhotoDistanceY = 30;
+            List<Image> images = TestFiles.LoadPhotos(output, 1300, 900, "a.jpg");
+            images[0].amount = 3;
+
+            OutputFile file = TestFiles.Prepare(images, output);
+
+            Assert.Equal(new[] { 2, 1 }, file.pages.Select(p => p.placedImages.Count));
+            Assert.All(file.pages.SelectMany(p => p.placedImages), i => Assert.False(i.rotated90));
+        }
+
+        [Fact]
         public void NupWithMixedSizesFillsRowsAndOpensANewPageWhenFull()
         {
             Output output = Profile("10x10cm");

@@ -262,22 +262,24 @@ namespace MelbeNor.Logic.PDF.Data
         }
 
         /// <summary>
-        /// Compares grid counts for the unrotated frame and for the frame turned 90 degrees inside
-        /// the area left after the page border on both sides. Example: with an area of 200×287 and
-        /// a frame of 100×150, unrotated gives 2×1 = 2 and rotated gives 1×2 = 2.
+        /// Compares grid counts for the unrotated frame and for the frame turned 90 degrees, whose
+        /// fixed spacing may differ, inside the area left after the page border on both sides.
+        /// Example: with an area of 200×287 and a frame of 100×150, unrotated gives 2×1 = 2 and
+        /// rotated gives 1×2 = 2.
         /// </summary>
         public virtual bool checkIfImagesShouldBeRotated(Image sampleImage, out int photosCountPerPage)
         {
             double pageMaxW = outputSettings.paperFormat.width - (2 * outputSettings.pageBorderSize);
             double pageMaxH = outputSettings.paperFormat.height - (2 * outputSettings.pageBorderSize);
 
-            double rotW, rotH;
+            double rotW, rotH, turnedW, turnedH;
             sampleImage.calculateFrame(out rotW, out rotH, false);
+            sampleImage.calculateFrame(out turnedW, out turnedH, true);
 
             int photosPerRow1 = (int)(pageMaxW / rotW);
-            int photosPerRow2 = (int)(pageMaxW / rotH);
+            int photosPerRow2 = (int)(pageMaxW / turnedW);
             int photosPerCol1 = (int)(pageMaxH / rotH);
-            int photosPerCol2 = (int)(pageMaxH / rotW);
+            int photosPerCol2 = (int)(pageMaxH / turnedH);
             int photosCountPerPage1 = photosPerRow1 * photosPerCol1;
             int photosCountPerPage2 = photosPerRow2 * photosPerCol2;
 
