@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ImageMagick;
 using MelbeNor.Logic.PDF.Data;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.PDF.Generator;
@@ -43,6 +44,28 @@ namespace MelbeNor.Tests
             Assert.Equal(new[] { name + ".pdf" }, files);
             Assert.Equal(2, PageCount(files[0]));
             Assert.Equal(100, progress, 6);
+        }
+
+        [Fact]
+        public void OneBitTiffAndPngPhotosRender()
+        {
+            Output output = new Output();
+            string folder = TestFiles.NewFolder();
+            List<Image> images = new List<Image>();
+            foreach (string name in new[] { "bw.tif", "bw.png" })
+            {
+                using (MagickImage photo = new MagickImage("gradient:black-white", 1800, 1200))
+                {
+                    photo.Quantize(new QuantizeSettings { Colors = 2, ColorSpace = ColorSpace.Gray });
+                    photo.Write(Path.Combine(folder, name));
+                }
+                images.Add(TestFiles.LoadImage(Path.Combine(folder, name), output));
+            }
+            Batch batch = new Batch(false);
+            batch.outputFiles.Add(TestFiles.Prepare(images, output));
+
+            Assert.True(Generate(batch, Path.Combine(folder, "order"), out List<string> files, out double progress, CancellationToken.None));
+            Assert.Equal(1, PageCount(files[0]));
         }
 
         [Fact]

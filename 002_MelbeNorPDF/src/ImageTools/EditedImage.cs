@@ -280,6 +280,12 @@ namespace MelbeNor.PDF.ImageTools
                         i.Format = MagickFormat.Png;
                     }
                 }
+                // PDFsharp imports PNGs with 8 bits a sample only, so 1-bit and small palette crops
+                // are written as 8-bit RGBA.
+                if (i.Format == MagickFormat.Png)
+                {
+                    i.Format = MagickFormat.Png32;
+                }
 
                 i.Write(path);
             }
