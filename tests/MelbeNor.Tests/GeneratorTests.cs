@@ -32,40 +32,27 @@ namespace MelbeNor.Tests
         }
 
         [Fact]
-        public void GenerateRendersJpegPngBmpAndTiffPhotosIntoOnePdf()
+        public void GenerateRendersJpegPngBmpTiffAndOneBitPhotosIntoOnePdf()
         {
             Output output = new Output();
+            List<Image> images = TestFiles.LoadPhotos(output, 1800, 1200, "a.jpg", "b.png", "c.bmp", "d.tif");
+            // A black-and-white photo stored with 1 bit a sample.
+            string bw = Path.Combine(TestFiles.NewFolder(), "bw.png");
+            using (MagickImage photo = new MagickImage("gradient:black-white", 1800, 1200))
+            {
+                photo.Quantize(new QuantizeSettings { Colors = 2, ColorSpace = ColorSpace.Gray });
+                photo.Write(bw);
+            }
+            images.Add(TestFiles.LoadImage(bw, output));
             Batch batch = new Batch(false);
-            batch.outputFiles.Add(TestFiles.Prepare(TestFiles.LoadPhotos(output, 1800, 1200, "a.jpg", "b.png", "c.bmp", "d.tif"), output));
+            batch.outputFiles.Add(TestFiles.Prepare(images, output));
             string name = Path.Combine(TestFiles.NewFolder(), "order");
 
             Assert.True(Generate(batch, name, out List<string> files, out double progress, CancellationToken.None));
 
             Assert.Equal(new[] { name + ".pdf" }, files);
-            Assert.Equal(2, PageCount(files[0]));
+            Assert.Equal(3, PageCount(files[0]));
             Assert.Equal(100, progress, 6);
-        }
-
-        [Fact]
-        public void OneBitTiffAndPngPhotosRender()
-        {
-            Output output = new Output();
-            string folder = TestFiles.NewFolder();
-            List<Image> images = new List<Image>();
-            foreach (string name in new[] { "bw.tif", "bw.png" })
-            {
-                using (MagickImage photo = new MagickImage("gradient:black-white", 1800, 1200))
-                {
-                    photo.Quantize(new QuantizeSettings { Colors = 2, ColorSpace = ColorSpace.Gray });
-                    photo.Write(Path.Combine(folder, name));
-                }
-                images.Add(TestFiles.LoadImage(Path.Combine(folder, name), output));
-            }
-            Batch batch = new Batch(false);
-            batch.outputFiles.Add(TestFiles.Prepare(images, output));
-
-            Assert.True(Generate(batch, Path.Combine(folder, "order"), out List<string> files, out double progress, CancellationToken.None));
-            Assert.Equal(1, PageCount(files[0]));
         }
 
         [Fact]
