@@ -42,7 +42,7 @@ namespace MelbeNor.Tests
         }
 
         [Fact]
-        public void UnsupportedFileIsFlaggedAsUnsupportedOnlyAndADamagedPhotoAsNotLoadedOnly()
+        public void UnsupportedFileIsFlaggedAsUnsupportedOnlyAndADamagedPhotoAsNotLoadedOnlyAndBothTakeANewPrintSize()
         {
             Output output = new Output();
             string folder = TestFiles.NewFolder();
@@ -60,6 +60,12 @@ namespace MelbeNor.Tests
             Assert.False(damaged.successfulyLoaded());
             Assert.True(damaged.isDpiOk());
             Assert.True(damaged.isFormatOk());
+
+            Dimensions.Item format = new PhotoDimensions().GetItemByName("9x13cm");
+            unsupported.updateDimensions(format);
+            damaged.updateDimensions(format);
+            Assert.Same(format, unsupported.photoFormat);
+            Assert.Same(format, damaged.photoFormat);
         }
     }
 }

@@ -185,8 +185,9 @@ namespace MelbeNor.Logic.PDF.Data
 
             this.photoFormat = i;
             // Keeps the fit or fill mode the image already holds instead of reading photoPlacement
-            // again.
-            this.editedImage.pdUpdated(this.innerFrameW, this.innerFrameH, bleed ? bleedSize : 0, targetDpi, this.editedImage.filFillLastFit);
+            // again. A file that was not loaded has no editedImage to update.
+            if (this.editedImage != null)
+                this.editedImage.pdUpdated(this.innerFrameW, this.innerFrameH, bleed ? bleedSize : 0, targetDpi, this.editedImage.filFillLastFit);
         }
 
         public virtual bool isFileSupported()
