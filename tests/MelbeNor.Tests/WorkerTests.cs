@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MelbeNor.Logic.HotFolders;
+using MelbeNor.Logic.Settings.Data;
 using Xunit;
 
 namespace MelbeNor.Tests
@@ -11,6 +15,45 @@ namespace MelbeNor.Tests
     /// </summary>
     public class WorkerTests
     {
+        private static object Call(Watcher watcher, string method, params object[] args)
+        {
+            return typeof(Watcher).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(watcher, args);
+        }
+
+        private static Dictionary<string, DateTime> Waiting(Watcher watcher)
+        {
+            return (Dictionary<string, DateTime>)typeof(Watcher).GetField("foldersWaitingToProcess", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
+        }
+
+        [Fact]
+        public void FoldersStampedWhileTheWaitingFoldersAreCheckedAreAllKept()
+        {
+            Watcher watcher = new Watcher(new Hotfolder(), null);
+
+            Task stamping = Task.Run(() => { for (int i = 0; i < 20000; i++) Call(watcher, "FolderChanged", "folder" + i + "\\"); });
+            while (!stamping.IsCompleted)
+            {
+                Call(watcher, "CheckWaitingFolders");
+            }
+            stamping.Wait();
+
+            Assert.Equal(20000, Waiting(watcher).Count);
+        }
+
+        [Fact]
+        public async Task AFileDeletedBeforeItCouldBeOpenedStampsItsFolderAndAFolderDeletedWhileItWaitedIsDropped()
+        {
+            string root = TestFiles.NewFolder();
+            Watcher watcher = new Watcher(new Hotfolder { inputFolder = root }, null);
+
+            Task changed = Task.Run(() => Call(watcher, "FileChanged", Path.Combine(root, "copy.tmp")));
+            Assert.Same(changed, await Task.WhenAny(changed, Task.Delay(10000)));
+
+            Waiting(watcher)[Path.Combine(root, "gone") + "\\"] = DateTime.Now.AddMinutes(-1);
+            Call(watcher, "CheckWaitingFolders");
+            Assert.Equal(new[] { root + "\\" }, Waiting(watcher).Keys);
+        }
+
         [Fact]
         public void WorkingFolderIsTheTimestampAndTheFlattenedSubFolderUnderDone()
         {
@@ -51,6 +94,27 @@ namespace MelbeNor.Tests
             Assert.True(File.Exists(Path.Combine(shop, "a.jpg")));
             Assert.True(File.Exists(Path.Combine(shop, "top.jpg")));
             Assert.True(Directory.Exists(work));
+        }
+
+        [Fact]
+        public async Task MovingFilesKeepsAFolderThatHoldsASubfolderAndLeavesAFileWhoseNameIsTaken()
+        {
+            string root = TestFiles.NewFolder();
+            string shop = Path.Combine(root, "shop");
+            Directory.CreateDirectory(Path.Combine(shop, "a"));
+            File.WriteAllText(Path.Combine(shop, "b.jpg"), "first");
+            string work = Path.Combine(root, "done", "work");
+            Worker worker = new Worker();
+
+            worker.MoveFilesToFolder(shop + "\\", work + "\\", root);
+            Assert.True(File.Exists(Path.Combine(work, "b.jpg")));
+            Assert.True(Directory.Exists(Path.Combine(shop, "a")));
+
+            File.WriteAllText(Path.Combine(shop, "b.jpg"), "arrived meanwhile");
+            Task restore = Task.Run(() => worker.MoveFilesToFolder(work + "\\", shop + "\\", null));
+            Assert.Same(restore, await Task.WhenAny(restore, Task.Delay(10000)));
+            Assert.Equal("arrived meanwhile", File.ReadAllText(Path.Combine(shop, "b.jpg")));
+            Assert.Equal("first", File.ReadAllText(Path.Combine(work, "b.jpg")));
         }
     }
 }

@@ -11,6 +11,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Linq;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.Logic.Notifications;
 
@@ -71,15 +72,23 @@ namespace MelbeNor.Logic.HotFolders
 
         private void CheckWaitingFolders()
         {
-            foreach (var item in foldersWaitingToProcess)
+            // File events stamp folders on other threads, so the folders are read from a copy
+            // taken under the lock that FolderChanged holds.
+            KeyValuePair<string, DateTime>[] waiting;
+            lock (foldersWaitingToProcess)
+                waiting = foldersWaitingToProcess.ToArray();
+            foreach (var item in waiting)
             {
                 if (item.Value < DateTime.Now.AddSeconds(-processFoldersOlderThan))
                 {
                     var worker = new Worker();
                     // The entry is removed before processing, so files that arrive meanwhile add
                     // the folder again with a fresh stamp.
-                    foldersWaitingToProcess.Remove(item.Key);
-                    worker.ProcessFiles(settings, item.Key, notifications, cts.Token);
+                    lock (foldersWaitingToProcess)
+                        foldersWaitingToProcess.Remove(item.Key);
+                    // A folder deleted while it waited, e.g. a temporary one, has nothing to process.
+                    if (Directory.Exists(item.Key))
+                        worker.ProcessFiles(settings, item.Key, notifications, cts.Token);
                     break; // jelikož se založky z kolekce odstarňují, nemůžu dělat foreach, proto break, v dalším kole pokračuju, až se projedou všechny
                 }
             }
@@ -100,7 +109,7 @@ namespace MelbeNor.Logic.HotFolders
             {
                 // While the file cannot be opened exclusively, the folder stamp is refreshed every
                 // second, so a slow copy keeps its folder from counting as quiet. This blocks the
-                // calling thread until the file opens.
+                // calling thread until the file opens or is gone.
                 while (!IsFileAccessibleOrDeleted(path))
                 {
                     FolderChanged(folder);
@@ -112,19 +121,22 @@ namespace MelbeNor.Logic.HotFolders
 
         private void FolderChanged(string folder)
         {
-            if (foldersWaitingToProcess.ContainsKey(folder))
+            lock (foldersWaitingToProcess)
             {
-                foldersWaitingToProcess[folder] = DateTime.Now;
-            }
-            else
-            {
-                foldersWaitingToProcess.Add(folder, DateTime.Now);
+                if (foldersWaitingToProcess.ContainsKey(folder))
+                {
+                    foldersWaitingToProcess[folder] = DateTime.Now;
+                }
+                else
+                {
+                    foldersWaitingToProcess.Add(folder, DateTime.Now);
+                }
             }
         }
 
         /// <summary>
-        /// Returns true only when the file exists and opens for read-write with no sharing, meaning
-        /// no other handle holds it. The stream is closed straight away.
+        /// Returns true when the file no longer exists, or when it opens for read-write with no
+        /// sharing, meaning no other handle holds it. The stream is closed straight away.
         /// </summary>
         private bool IsFileAccessibleOrDeleted(string path)
         {
@@ -136,7 +148,7 @@ namespace MelbeNor.Logic.HotFolders
                 FileInfo fileInfo = new FileInfo(path);
                 if (!fileInfo.Exists)
                 {
-                    return false;
+                    return true;
                 }
                 stream = fileInfo.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
             }

@@ -166,8 +166,11 @@ namespace MelbeNor.Logic.HotFolders
                 // separator.
                 string f = destFolder + fileName;
 
+                // A file that still can't be moved after ten tries, e.g. because the destination
+                // already holds one of that name, stays where it is.
                 var success = false;
-                while (!success)
+                var tries = 0;
+                while (!success && tries++ < 10)
                 {
                     try
                     {
@@ -178,14 +181,16 @@ namespace MelbeNor.Logic.HotFolders
                     }
                     catch (Exception)
                     {
+                        Thread.Sleep(100);
                     }
                 }
             }
 
-            // The source is deleted only when it lies deeper than the hotfolder root. Example:
-            // root C:\in and source C:\in\ differ by one character, so the root is kept. A null
-            // baseFolder, as used when restoring, keeps the working folder.
-            if (baseFolder != null && srcFolder.Length > baseFolder.Length + 1)
+            // The source is deleted only when it lies deeper than the hotfolder root and is empty,
+            // so its subfolders and any file left behind stay. Example: root C:\in and source
+            // C:\in\ differ by one character, so the root is kept. A null baseFolder, as used when
+            // restoring, keeps the working folder.
+            if (baseFolder != null && srcFolder.Length > baseFolder.Length + 1 && !Directory.EnumerateFileSystemEntries(srcFolder).Any())
             {
                 // Do not delete base folder
                 Directory.Delete(srcFolder);
