@@ -122,8 +122,9 @@ namespace MelbeNor.PDF.Generator
         }
         private bool generatorReportChange(PdfFile.ReportableMessage msgKey, String message, int numberOfChanges)
         {
-            reportedChanges += numberOfChanges;
-            outputChangeReport((double)reportedChanges / (double)totalChangesToReport * 100, msgKey, message);
+            // Pages report from several pool threads at once, so the sum is added atomically.
+            int reported = Interlocked.Add(ref reportedChanges, numberOfChanges);
+            outputChangeReport((double)reported / (double)totalChangesToReport * 100, msgKey, message);
             return true;
         }
     }
@@ -241,17 +242,19 @@ namespace MelbeNor.PDF.Generator
         {
             String outputFilePath = Path.Combine(tmpDir, "page_" + pageIndex);
             // The continuation reports progress only after the page has been generated. Reading
-            // x.Result there rethrows a page failure, so the returned task faults as well.
+            // x.Result first rethrows a page failure, so a failed page is not counted and the
+            // returned task faults as well.
             return Task<FileInfo>.Factory.StartNew(() =>
             {
                 return (new PdfFilePage()).generate(page, outputFilePath, ct);
-            }, ct).ContinueWith((x) => { reportPageGenerated(); return x.Result; }, ct);
+            }, ct).ContinueWith((x) => { FileInfo generated = x.Result; reportPageGenerated(); return generated; }, ct);
         }
         private void reportPageGenerated()
         {
-            generatedPagesSuccessfuly++;
+            // Pages finish on several pool threads at once, so the count goes up atomically.
+            int generated = Interlocked.Increment(ref generatedPagesSuccessfuly);
             // Sends a count text such as " (3/10)" plus one unit of progress.
-            outputReportProgress(PdfFile.ReportableMessage.GENERATING_PAGES, " (" + generatedPagesSuccessfuly + "/" + totalPagesToGenerate + ")", 1);
+            outputReportProgress(PdfFile.ReportableMessage.GENERATING_PAGES, " (" + generated + "/" + totalPagesToGenerate + ")", 1);
         }
         public List<String> mergePages(List<FileInfo> pages, String outputFileName)
         {

@@ -298,7 +298,7 @@ namespace MelbeNor.PDF.ImageTools
             {
                 this.resampleImagePx(i, thumbnailWidth);
                 i.Quality = 80;
-                if (i.Format != MagickFormat.Jpeg || i.Format != MagickFormat.Jpe)
+                if (i.Format != MagickFormat.Jpeg && i.Format != MagickFormat.Jpe)
                 {
                     i.Format = MagickFormat.Png;
                 }
