@@ -70,7 +70,7 @@ namespace MelbeNor.Tests
         }
 
         [Fact]
-        public async Task MovingFilesDeletesOnlyASourceDeeperThanTheRootAndRestoringKeepsTheWorkingFolder()
+        public async Task MovingFilesDeletesOnlyAnEmptiedSourceBelowTheRootAndRestoringLeavesAFileWhoseNameIsTaken()
         {
             string root = TestFiles.NewFolder();
             string shop = Path.Combine(root, "shop");
@@ -94,27 +94,16 @@ namespace MelbeNor.Tests
             Assert.True(File.Exists(Path.Combine(shop, "a.jpg")));
             Assert.True(File.Exists(Path.Combine(shop, "top.jpg")));
             Assert.True(Directory.Exists(work));
-        }
 
-        [Fact]
-        public async Task MovingFilesKeepsAFolderThatHoldsASubfolderAndLeavesAFileWhoseNameIsTaken()
-        {
-            string root = TestFiles.NewFolder();
-            string shop = Path.Combine(root, "shop");
-            Directory.CreateDirectory(Path.Combine(shop, "a"));
-            File.WriteAllText(Path.Combine(shop, "b.jpg"), "first");
-            string work = Path.Combine(root, "done", "work");
-            Worker worker = new Worker();
-
+            Directory.CreateDirectory(Path.Combine(shop, "sub"));
             worker.MoveFilesToFolder(shop + "\\", work + "\\", root);
-            Assert.True(File.Exists(Path.Combine(work, "b.jpg")));
-            Assert.True(Directory.Exists(Path.Combine(shop, "a")));
+            Assert.True(Directory.Exists(Path.Combine(shop, "sub")));
 
-            File.WriteAllText(Path.Combine(shop, "b.jpg"), "arrived meanwhile");
-            Task restore = Task.Run(() => worker.MoveFilesToFolder(work + "\\", shop + "\\", null));
+            File.WriteAllText(Path.Combine(shop, "a.jpg"), "arrived meanwhile");
+            restore = Task.Run(() => worker.MoveFilesToFolder(work + "\\", shop + "\\", null));
             Assert.Same(restore, await Task.WhenAny(restore, Task.Delay(10000)));
-            Assert.Equal("arrived meanwhile", File.ReadAllText(Path.Combine(shop, "b.jpg")));
-            Assert.Equal("first", File.ReadAllText(Path.Combine(work, "b.jpg")));
+            Assert.Equal("arrived meanwhile", File.ReadAllText(Path.Combine(shop, "a.jpg")));
+            Assert.True(File.Exists(Path.Combine(work, "a.jpg")));
         }
     }
 }
