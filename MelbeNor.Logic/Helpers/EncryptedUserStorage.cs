@@ -5,7 +5,6 @@
  */
 using System;
 using System.IO;
-using System.Security.Principal;
 
 namespace MelbeNor.Logic.Helpers
 {

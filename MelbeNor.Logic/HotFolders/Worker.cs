@@ -15,7 +15,6 @@ using MelbeNor.Logic.Notifications;
 using MelbeNor.Logic.Models;
 using MelbeNor.Logic.Settings.Data;
 using MelbeNor.Logic.PDF.Data;
-using MelbeNor.PDF.Generator;
 using static MelbeNor.PDF.Generator.PdfFile;
 
 namespace MelbeNor.Logic.HotFolders

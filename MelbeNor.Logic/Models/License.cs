@@ -3,14 +3,6 @@
  * with an optional expiry time, plus an update timestamp.
  */
 using System;
-using System.Windows;
-using MelbeNor.Logic.Settings;
-using static MelbeNor.Logic.Settings.Data.Output;
-using MelbeNor.Logic.Settings.Data;
-using MelbeNor.Logic.Settings.Data.CustomizableValues;
-using MelbeNor.Logic.PDF.Data;
-using MelbeNor.Logic.HotFolders;
-using MelbeNor.Logic.ImageTools;
 
 namespace MelbeNor.Logic.Models
 {

@@ -3,9 +3,6 @@
  * Init copies both from their lazily loaded current properties, so it must run before anything
  * reads them.
  */
-using System.Security.Cryptography.X509Certificates;
-using MelbeNor.Logic.Settings.Data;
-using MelbeNor.Logic.Helpers;
 
 
 namespace MelbeNor.Logic.Models

@@ -5,7 +5,6 @@
  * writes the file back.
  */
 using System;
-using System.Security.Cryptography;
 using System.Web.Script.Serialization;
 using MelbeNor.Logic.Helpers;
 

@@ -3,7 +3,6 @@
  * the batch can be walked as one list. The list is rebuilt on each read.
  */
 using System.Collections.Generic;
-using MelbeNor.PDF.ImageTools;
 
 namespace MelbeNor.PDF.Data {
     public abstract class Batch {

@@ -6,12 +6,9 @@
  * captions rather than stored, so adding a back-side caption is what gives a sheet its second
  * side. PdfFilePage reads these lists to draw the PDF.
  */
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.InteropServices.ComTypes;
-using MelbeNor.PDF.Generator;
 using MelbeNor.PDF.ImageTools;
 
 namespace MelbeNor.PDF.Data {

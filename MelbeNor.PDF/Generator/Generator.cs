@@ -11,17 +11,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 
-using System.Windows.Controls;
-using System.Windows;
 using PdfSharp.Pdf;
-using System.Windows.Threading;
 using System.Threading;
 using MelbeNor.PDF.Data;
-using PdfSharp.Drawing;
-using System.Windows.Media.Media3D;
-using PdfSharp.Drawing.BarCodes;
 using PdfSharp.Fonts;
-using System.Collections.Concurrent;
 using System.Threading.Tasks;
 
 

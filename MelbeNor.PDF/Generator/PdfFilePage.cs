@@ -12,7 +12,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using PdfSharp.Drawing;
-using PdfSharp;
 using PdfSharp.Pdf;
 using MelbeNor.PDF.Data;
 

@@ -9,7 +9,6 @@
  */
 using ImageMagick;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.IO;

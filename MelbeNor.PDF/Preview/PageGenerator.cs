@@ -13,7 +13,6 @@ using MelbeNor.PDF.Data;
 using System.Windows.Controls;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using MelbeNor.PDF.ImageTools;
 using System.IO;
 using System.Windows.Shapes;
 using System.Windows.Media;

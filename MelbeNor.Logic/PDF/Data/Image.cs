@@ -11,15 +11,11 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
-using MelbeNor.Logic.Settings.Data;
-using MelbeNor.Logic.PDF.Data;
-using MelbeNor.Logic.Settings.Data.CustomizableValues;
 using CustomizableValues = MelbeNor.Logic.Settings.Data.CustomizableValues;
 using static MelbeNor.Logic.Settings.Data.Output;
 using MelbeNor.PDF.ImageTools;
 using static MelbeNor.PDF.Data.OutputFilePage;
 using MelbeNor.Logic.ImageTools;
-using MelbeNor.Logic.Models;
 
 namespace MelbeNor.Logic.PDF.Data
 {

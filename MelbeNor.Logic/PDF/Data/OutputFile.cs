@@ -10,9 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MelbeNor.PDF.Data;
 using MelbeNor.Logic.Settings.Data;
-using System.Drawing;
 
 namespace MelbeNor.Logic.PDF.Data
 {

@@ -4,7 +4,6 @@
  * inherited lists. After layout, the page content can be shifted or centred, and crop marks that
  * run into a neighbouring photo are shortened.
  */
-using MelbeNor.PDF.Data;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

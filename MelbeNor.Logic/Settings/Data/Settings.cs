@@ -8,14 +8,11 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using MelbeNor.Logic.Helpers;
-using MelbeNor.Logic.Models;
 using MelbeNor.Logic.Settings.Data.CustomizableValues;
-using GalvavelWebAdmin.ApiStructs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Security.Cryptography;
 
 namespace MelbeNor.Logic.Settings.Data
 {
