@@ -139,7 +139,6 @@ namespace MelbeNor.Logic.HotFolders
         /// </summary>
         public virtual string CreateWorkingFolder(string rootFolder, string folder)
         {
-            string prefix = new DirectoryInfo(rootFolder).Name;
             string folderPath = folder.Replace(rootFolder, "").Replace("/","_").Replace("\\", "_");
             if (!String.IsNullOrEmpty(folderPath) && folderPath.EndsWith("_"))
             {
@@ -251,7 +250,7 @@ namespace MelbeNor.Logic.HotFolders
                 // folder.
                 string notificationStart = "Hotfolder \"" + hfName + "\" ("+ originFolder + ")";
                 var userResponse = notification.showMessage(notificationStart, wrongFilesStats + notification.getResPrejeteSiZpracovat(), MessageBoxButton.YesNo);
-                return userResponse==MessageBoxResult.Yes? true : false;
+                return userResponse==MessageBoxResult.Yes;
             }
         }
     }

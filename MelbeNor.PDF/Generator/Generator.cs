@@ -117,7 +117,7 @@ namespace MelbeNor.PDF.Generator
         {
             // Pages report from several pool threads at once, so the sum is added atomically.
             int reported = Interlocked.Add(ref reportedChanges, numberOfChanges);
-            outputChangeReport((double)reported / (double)totalChangesToReport * 100, msgKey, message);
+            outputChangeReport((double)reported / totalChangesToReport * 100, msgKey, message);
             return true;
         }
     }
@@ -333,7 +333,7 @@ namespace MelbeNor.PDF.Generator
                 // run starting at 0 that fails at page 6 gives 4, so of 10 pages the parts hold
                 // pages 0 to 4, then 5 to 9. A failure on the first page gives 0, meaning one page
                 // per part.
-                insertPagesInNextRun = (int)Math.Floor((double)(currentPagesIndex - startIndex) * 0.7);
+                insertPagesInNextRun = (int)Math.Floor((currentPagesIndex - startIndex) * 0.7);
                 return null;
             }
             // After success currentPagesIndex is one past the last merged page, and it becomes the

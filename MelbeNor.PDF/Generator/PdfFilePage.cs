@@ -112,11 +112,8 @@ namespace MelbeNor.PDF.Generator {
                         gfx.TranslateTransform(finalLeft, finalTop);
                         gfx.RotateTransform(-90);
 
-                        double imageTop = (double)XUnit.FromMillimeter(image.top);
-                        double imageLeft = (double)XUnit.FromMillimeter(image.left);
-
-                        double imageWidth = (double)XUnit.FromMillimeter((double)image.height);
-                        double imageHeight = (double)XUnit.FromMillimeter((double)image.width);
+                        double imageWidth = (double)XUnit.FromMillimeter(image.height);
+                        double imageHeight = (double)XUnit.FromMillimeter(image.width);
 
                         gfx.DrawImage(xImage, -imageWidth, 0, imageWidth, imageHeight);
 
@@ -128,8 +125,8 @@ namespace MelbeNor.PDF.Generator {
                         double imageTop = (double)XUnit.FromMillimeter(image.top);
                         double imageLeft = (double)XUnit.FromMillimeter(image.left);
 
-                        double imageWidth = (double)XUnit.FromMillimeter((double)image.width);
-                        double imageHeight = (double)XUnit.FromMillimeter((double)image.height);
+                        double imageWidth = (double)XUnit.FromMillimeter(image.width);
+                        double imageHeight = (double)XUnit.FromMillimeter(image.height);
 
                         gfx.DrawImage(xImage, imageLeft, imageTop, imageWidth, imageHeight);
                     }

@@ -30,7 +30,7 @@ namespace MelbeNor.PDF.ImageTools
         /// <summary>
         /// Files whose extension is not listed here are written as PNG by generateImage.
         /// </summary>
-        private static string[] SafeExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".png" };
+        private static string[] SafeExtensions = { ".jpg", ".jpeg", ".png", ".bmp" };
 
         /// <summary>
         /// Výchozí pootočení na šířku.
@@ -312,7 +312,7 @@ namespace MelbeNor.PDF.ImageTools
             // in place; for example 4000×3000 px becomes 400×300.
             if (imageWidthPx > targetWidth)
             {
-                int height = (int)Math.Floor((((double)targetWidth / (double)imageWidthPx)) * imageHeightPx);
+                int height = (int)Math.Floor((double)targetWidth / imageWidthPx * imageHeightPx);
                 mi.Resize((uint)targetWidth, (uint)height);
             }
             String output = Path.Combine(tmpFolderPath, Guid.NewGuid().ToString("N"));
@@ -485,7 +485,7 @@ namespace MelbeNor.PDF.ImageTools
         {
             // Height follows the current aspect ratio, truncated to whole pixels; scaling
             // 2000×3000 to 200 wide gives 300.
-            int targetHeight = (int)(((double)img.Height / (double)img.Width)*targetWidth);
+            int targetHeight = (int)((double)img.Height / img.Width * targetWidth);
             img.Resize((uint)targetWidth, (uint)targetHeight);
         }
     }

@@ -163,7 +163,7 @@ namespace MelbeNor.Logic.PDF.Data
                 // Each file's own layout runs only after the whole list is built.
                 foreach (PDF.Data.OutputFile outputFile in outputFiles)
                 {
-                    ((PDF.Data.OutputFile)outputFile).prepareData();
+                    outputFile.prepareData();
                 }
             }
             catch (Exception e)

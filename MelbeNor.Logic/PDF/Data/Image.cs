@@ -206,7 +206,7 @@ namespace MelbeNor.Logic.PDF.Data
 
             // With a minimum set, a photo whose effective DPI is below it fails; the comparison is
             // made on nullable ints.
-            return ((this.editedImage.oDpi >= this.minDpi) ? true : false);
+            return this.editedImage.oDpi >= this.minDpi;
         }
 
         public virtual bool isFormatOk()
@@ -241,8 +241,8 @@ namespace MelbeNor.Logic.PDF.Data
             // Every candidate's area is compared with this original area, not with the best fit
             // found so far.
             double originalDimensionsArea = photoFormat.width * photoFormat.height;
-            double photoSidesRatio = (double)this.editedImage.imageWidthPx / (double)this.editedImage.imageHeightPx;
-            double bestDiffSoFar = Math.Abs((double)this.photoFormat.width / (double)this.photoFormat.height - photoSidesRatio), temp = Math.Abs((double)this.photoFormat.height / (double)this.photoFormat.width - photoSidesRatio);
+            double photoSidesRatio = (double)this.editedImage.imageWidthPx / this.editedImage.imageHeightPx;
+            double bestDiffSoFar = Math.Abs((double)this.photoFormat.width / this.photoFormat.height - photoSidesRatio), temp = Math.Abs((double)this.photoFormat.height / this.photoFormat.width - photoSidesRatio);
             bestDiffSoFar = (bestDiffSoFar < temp) ? bestDiffSoFar : temp;
 
             foreach (var newFormat in Models.StaticStorage.settings.photoDimensions.GetAllItems())
@@ -264,8 +264,8 @@ namespace MelbeNor.Logic.PDF.Data
         public virtual bool isFormatBetter(double photoSidesRatio, double originalDimensionsArea, ref double bestDiffSoFar, CustomizableValues.Dimensions.Item newFormat)
         {
             //Is newFormat closer to the photo format than an exisiting recomendation?
-            double ratio = (double)newFormat.width / (double)newFormat.height;
-            double inversedRatio = (double)newFormat.height / (double)newFormat.width;
+            double ratio = (double)newFormat.width / newFormat.height;
+            double inversedRatio = (double)newFormat.height / newFormat.width;
             double diff1 = Math.Abs(ratio - photoSidesRatio), diff2 = Math.Abs(inversedRatio - photoSidesRatio);
 
             //If so, mark it as the preferred one
