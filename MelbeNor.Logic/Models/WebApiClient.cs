@@ -30,26 +30,20 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<RegisterUserResp> registerUser(RegisterUserReq req)
         {
             string url = "RegisterUser";
-            RegisterUserResp response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            response = new JavaScriptSerializer().Deserialize<RegisterUserResp>(resultJSON);
-
-            return response;
+            return new JavaScriptSerializer().Deserialize<RegisterUserResp>(resultJSON);
         }
 
 
         public virtual async Task<RegisterUserVerifyResp> registerUserVerify(RegisterUserVerifyReq req)
         {
             String url = "RegisterUserVerify";
-            RegisterUserVerifyResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<RegisterUserVerifyResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<RegisterUserVerifyResp>(resultJSON);
         }
 
 
@@ -57,13 +51,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<RegisterUserSendVerificationResp> registerUserSendVerification(RegisterUserSendVerificationReq req)
         {
             String url = "RegisterUserSendVerification";
-            RegisterUserSendVerificationResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<RegisterUserSendVerificationResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<RegisterUserSendVerificationResp>(resultJSON);
         }
 
 
@@ -71,13 +62,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<GetUserResp> getUser(GetUserReq req)
         {
             String url = "GetUser";
-            GetUserResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<GetUserResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<GetUserResp>(resultJSON);
         }
 
 
@@ -86,13 +74,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<CheckVersionResp> checkVersion(CheckVersionReq req)
         {
             String url = "CheckVersion";
-            CheckVersionResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<CheckVersionResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<CheckVersionResp>(resultJSON);
         }
 
 
@@ -101,13 +86,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<ChangePasswordResp> changePassword(ChangePasswordReq req)
         {
             String url = "ChangePassword";
-            ChangePasswordResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<ChangePasswordResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<ChangePasswordResp>(resultJSON);
         }
 
 
@@ -119,13 +101,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<RemoveUserPcLinkResp> logout(RemoveUserPcLinkReq req)
         {
             String url = "RemoveUserPcLink";
-            RemoveUserPcLinkResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<RemoveUserPcLinkResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<RemoveUserPcLinkResp>(resultJSON);
         }
 
 
@@ -134,13 +113,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<LostPasswordResp> lostPassword(LostPasswordReq req)
         {
             String url = "LostPassword";
-            LostPasswordResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<LostPasswordResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<LostPasswordResp>(resultJSON);
         }
 
 
@@ -149,13 +125,10 @@ namespace MelbeNor.Logic.Models
         public virtual async Task<LostPasswordSendVerificationResp> lostPasswordSendVerification(LostPasswordSendVerificationReq req)
         {
             String url = "LostPasswordSendVerification";
-            LostPasswordSendVerificationResp Response;
 
             string resultJSON = await this.sendRequest(req, url);
 
-            Response = new JavaScriptSerializer().Deserialize<LostPasswordSendVerificationResp>(resultJSON);
-
-            return Response;
+            return new JavaScriptSerializer().Deserialize<LostPasswordSendVerificationResp>(resultJSON);
         }
 
 
@@ -186,8 +159,7 @@ namespace MelbeNor.Logic.Models
                     // return.
                     if (response.IsSuccessStatusCode)
                     {
-                        string JSONResp = await response.Content.ReadAsStringAsync();
-                        return JSONResp;
+                        return await response.Content.ReadAsStringAsync();
                     }
                 }
                 catch (Exception)
