@@ -145,15 +145,15 @@ namespace MelbeNor.Logic.ImageTools
             {
                 cms = cropMarksSize;
             }
-            var framew = h + 2 * cms;
+            var frameh = h + 2 * cms;
             // A label printed below needs a bottom margin of at least 5, so a smaller crop-mark
             // margin is topped up. Example: height 100, no bleed and crop marks 2 give 104 + 3 =
             // 107; with crop marks off, the full 5 is added.
             if (photoLabel != PhotoLabel.NONE && photoLabelPosition == PhotoLabelPosition.UNDER && cms < 5)
             {
-                framew += (5 - cms);
+                frameh += (5 - cms);
             }
-            return framew;
+            return frameh;
         }
 
         /// <summary>

@@ -160,20 +160,20 @@ namespace MelbeNor.PDF.Generator
                 threadLimit = 16;
             }
 
-            int howManyStillRunning = 0;
+            int howManyFinished = 0;
             int nextStartIndex = 0;
 
             try
             {
 
 
-                // Every 500 ms the loop counts finished tasks into howManyStillRunning and starts
+                // Every 500 ms the loop counts finished tasks into howManyFinished and starts
                 // enough new ones, in page order, to refill the limit. It ends when every page has
                 // finished. With a limit of 4 and 10 pages, the first round starts pages 0 to 3;
                 // once two of them have finished, the next round starts pages 4 and 5.
-                while (howManyStillRunning < createdPageTasks.Length)
+                while (howManyFinished < createdPageTasks.Length)
                 {
-                    howManyStillRunning = createdPageTasks.Where(t => t != null && t.IsCompleted).Count();
+                    howManyFinished = createdPageTasks.Where(t => t != null && t.IsCompleted).Count();
                     int runningNow = createdPageTasks.Where(t => t != null && t.IsCompleted == false).Count();
                     int howManyToRun = threadLimit - runningNow;
 

@@ -335,9 +335,9 @@ namespace MelbeNor.PDF.ImageTools
             // Both flags are true for landscape or square shapes. When frame and photo disagree,
             // the index is set to one quarter turn; otherwise the current rotation is kept as it
             // is.
-            bool pdIsVertical = this.frameWidth >= this.frameHeight;
-            bool fileIsVertical = this.imageWidthPx >= this.imageHeightPx;
-            if (pdIsVertical != fileIsVertical)
+            bool pdIsLandscape = this.frameWidth >= this.frameHeight;
+            bool fileIsLandscape = this.imageWidthPx >= this.imageHeightPx;
+            if (pdIsLandscape != fileIsLandscape)
             {
                 this.doRotate(1);
             }

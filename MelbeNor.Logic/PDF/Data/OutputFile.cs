@@ -270,13 +270,13 @@ namespace MelbeNor.Logic.PDF.Data
             double pageMaxW = outputSettings.paperFormat.width - (2 * outputSettings.pageBorderSize);
             double pageMaxH = outputSettings.paperFormat.height - (2 * outputSettings.pageBorderSize);
 
-            double rotW, rotH, turnedW, turnedH;
-            sampleImage.calculateFrame(out rotW, out rotH, false);
+            double straightW, straightH, turnedW, turnedH;
+            sampleImage.calculateFrame(out straightW, out straightH, false);
             sampleImage.calculateFrame(out turnedW, out turnedH, true);
 
-            int photosPerRow1 = (int)(pageMaxW / rotW);
+            int photosPerRow1 = (int)(pageMaxW / straightW);
             int photosPerRow2 = (int)(pageMaxW / turnedW);
-            int photosPerCol1 = (int)(pageMaxH / rotH);
+            int photosPerCol1 = (int)(pageMaxH / straightH);
             int photosPerCol2 = (int)(pageMaxH / turnedH);
             int photosCountPerPage1 = photosPerRow1 * photosPerCol1;
             int photosCountPerPage2 = photosPerRow2 * photosPerCol2;

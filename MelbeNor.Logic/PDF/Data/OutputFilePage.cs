@@ -89,11 +89,11 @@ namespace MelbeNor.Logic.PDF.Data {
             // the far border. For example, with width 210, border 5 and rightmost edge 185, moveX
             // = (210−5−185)/2 = 10. Max throws on an empty sequence, so the page needs at least
             // one frame.
-            double minX = placedFrames.Max(i => i.left + i.width);
-            moveX = (this.width - this.pageBorderSize - minX) / 2;
+            double contentRight = placedFrames.Max(i => i.left + i.width);
+            moveX = (this.width - this.pageBorderSize - contentRight) / 2;
 
-            double minY = placedFrames.Max(i => i.top + i.height);
-            moveY = (this.height - this.pageBorderSize - minY) / 2;
+            double contentBottom = placedFrames.Max(i => i.top + i.height);
+            moveY = (this.height - this.pageBorderSize - contentBottom) / 2;
 
             // The offset is written back through ref so callers can apply it to other pages.
             moveContent(moveX, moveY);
