@@ -8,6 +8,7 @@
  */
 using static MelbeNor.Logic.Settings.Data.CustomizableValues.Dimensions;
 using static MelbeNor.Logic.Settings.Data.Output;
+using static MelbeNor.PDF.Data.OutputFilePage;
 
 namespace MelbeNor.Logic.ImageTools
 {
@@ -149,9 +150,9 @@ namespace MelbeNor.Logic.ImageTools
             // A label printed below needs a bottom margin of at least 5, so a smaller crop-mark
             // margin is topped up. Example: height 100, no bleed and crop marks 2 give 104 + 3 =
             // 107; with crop marks off, the full 5 is added.
-            if (photoLabel != PhotoLabel.NONE && photoLabelPosition == PhotoLabelPosition.UNDER && cms < 5)
+            if (photoLabel != PhotoLabel.NONE && photoLabelPosition == PhotoLabelPosition.UNDER && cms < PlacedText.heightInMm)
             {
-                frameh += (5 - cms);
+                frameh += (PlacedText.heightInMm - cms);
             }
             return frameh;
         }

@@ -406,13 +406,13 @@ namespace MelbeNor.Logic.PDF.Data
             if (!rotated90)
             {
                 pt.width = this.photoFormat.width;
-                pt.height = 5;
+                pt.height = PlacedText.heightInMm;
                 pt.left = originX + this.cleanX;
                 pt.top = originY + this.innerFrameY + this.innerFrameH;                
             }
             else
             {
-                pt.width = 5;
+                pt.width = PlacedText.heightInMm;
                 pt.height = this.photoFormat.width;
                 pt.top = originY + this.cleanY;
                 pt.left = originX + this.innerFrameY + this.innerFrameH;

@@ -87,7 +87,7 @@ namespace MelbeNor.Logic.PDF.Data
                 // units tall.
                 backInfo.top = outputSettings.paperFormat.height/2;
                 backInfo.left = 0;
-                backInfo.height = 5;
+                backInfo.height = MelbeNor.PDF.Data.OutputFilePage.PlacedText.heightInMm;
                 backInfo.width = outputSettings.paperFormat.width;
                 backInfo.text = "EVMEVO DEMO (www.demo-prints.example)";
                 lastPage.placedTexts.Add(backInfo);
